@@ -7,9 +7,6 @@
  * source's upper-role overrides once it has taken them.
  */
 using BarRaider.SdTools;
-using BarRaider.SdTools.Events;
-using Melanchall.DryWetMidi.Common;
-using Melanchall.DryWetMidi.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -13,11 +13,8 @@ using System.Linq;
 using Throttler;
 using BarRaider.SdTools;
 using StreamDeckLogger;
-using Melanchall.DryWetMidi.Common;
-using Melanchall.DryWetMidi.Core;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Note = Melanchall.DryWetMidi.Interaction.Note;
 
 namespace DisplayController.Button {
 	/// <summary>

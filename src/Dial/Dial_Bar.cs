@@ -8,7 +8,6 @@
  */
 using BarRaider.SdTools;
 using DisplayController.Dial.LayoutItems;
-using DisplayController.Dial.LayoutItems.Objects;
 using ImageCacheController2;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
