@@ -153,6 +153,7 @@ namespace DisplayController.Button
 			}
 			//Step 2 check all other childs
 			if (faderConfiguration.BackgroundImage != this.FaderConfiguration.BackgroundImage) return true;
+			if (faderConfiguration.HandleImage != this.FaderConfiguration.HandleImage) return true;
 			// A property missing from this list never causes a redraw on its own, even with force
 			// set, because Show always asks this method.
 			if (faderConfiguration.HandleBarImage != this.FaderConfiguration.HandleBarImage) return true;
