@@ -36,7 +36,7 @@ namespace Throttler
                 pending = item;
                 if (waiting) return;
                 waiting = true;
-                Task.Delay(TimeSpan.FromMilliseconds(Math.Max(wait, forceDelay ? Interval : 0))).ContinueWith(_ => Flush());
+                Task.Delay(TimeSpan.FromMilliseconds(Math.Max(wait, forceDelay ? Interval : 0))).ContinueWith(_ => Flush(), TaskScheduler.Default);
             }
         }
 

@@ -13,6 +13,9 @@ namespace DisplayController.Tests
         public List<(string Event, object Payload)> Events { get; } = new();
         public string ContextId => "ctx";
 
+        // Sleeping tests hold pool threads; the throttlers' delayed sends need free ones.
+        static RecordingConnection() => ThreadPool.SetMinThreads(16, 16);
+
         private Task Add(string name, object payload)
         {
             lock (Events) Events.Add((name, payload));
@@ -25,11 +28,11 @@ namespace DisplayController.Tests
         public Task SetTitleAsync(string title) => Add("setTitle", title);
 
         /// <summary>
-        /// The payloads of one kind of event, after throttled sends have arrived.
+        /// The payloads of one kind of event, after throttled key images and titles have arrived.
         /// </summary>
         public List<T> Of<T>(string name)
         {
-            Thread.Sleep(150);
+            if (name is "setImage" or "setTitle") Thread.Sleep(300);
             lock (Events) return Events.Where(e => e.Event == name).Select(e => (T)e.Payload).ToList();
         }
 
@@ -37,7 +40,7 @@ namespace DisplayController.Tests
 
         public void Clear()
         {
-            Thread.Sleep(150);
+            if (Events.Any(e => e.Event is "setImage" or "setTitle")) Thread.Sleep(300);
             lock (Events) Events.Clear();
         }
     }
