@@ -41,7 +41,7 @@ namespace DisplayController.Button
 				wedge.ArcTo(SKRect.Create(-Size, -Size, 3 * Size, 3 * Size), start - 90, end - start, false);
 				wedge.Close();
 				canvas.Save();
-				canvas.ClipPath(wedge, antialias: true);
+				if (end - start < 360) canvas.ClipPath(wedge, antialias: true);
 				DrawImage(canvas, contextId, buttonPosition, configuration.RingImage, rect, 0);
 				canvas.Restore();
 			}

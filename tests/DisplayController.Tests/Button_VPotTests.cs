@@ -34,10 +34,10 @@ namespace DisplayController.Tests
         }
 
         [Fact]
-        public void Ring_PanShowsOnlyMinWidthAtCentre_VolumeCoversTheLeftHalf()
+        public void Ring_PanShowsOnlyMinWidthAtCentre_VolumeCoversTheLeftHalf_FullRangeCoversAll()
         {
-            SKBitmap Draw(VPotItem.eType type) => Button_VPot_ImageController.GetImage("ctx", "0",
-                new Button_VPot_ConfigurationItem { MaxAngle = 135, MinWidth = 10, RingImage = ring, PotType = type }, new Button_VPot_StateItem { PositionPercent = 50 });
+            SKBitmap Draw(VPotItem.eType type, int maxAngle = 135, int percent = 50) => Button_VPot_ImageController.GetImage("ctx", "0",
+                new Button_VPot_ConfigurationItem { MaxAngle = maxAngle, MinWidth = 10, RingImage = ring, PotType = type }, new Button_VPot_StateItem { PositionPercent = percent });
 
             using var pan = Draw(VPotItem.eType.Pan);
             using var volume = Draw(VPotItem.eType.Volume);
@@ -50,6 +50,11 @@ namespace DisplayController.Tests
             Assert.Equal(SKColors.Orange, volume.GetPixel(30, 30));
             Assert.Equal(0, volume.GetPixel(93, 14).Alpha);
             Assert.Equal(0, volume.GetPixel(134, 72).Alpha);
+
+            // A 360-degree sweep at full volume: the ring shows all round.
+            using var full = Draw(VPotItem.eType.Volume, 180, 100);
+            foreach (var (x, y) in new[] { (72, 10), (10, 72), (134, 72), (80, 134) })
+                Assert.Equal(SKColors.Orange, full.GetPixel(x, y));
         }
     }
 }
