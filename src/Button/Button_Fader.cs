@@ -2,7 +2,7 @@
  * Redraws one fader button only when new settings would change what it shows. Show returns early
  * when both inputs equal the last used pair, unless it is forced. Otherwise MakesADifference
  * compares the inputs with the stored current copies, and Show then stores copies of the inputs.
- * If something differs, Show builds a bitmap through Button_Fader_ImageController and passes it to
+ * If something differs or it is forced, Show builds a bitmap through Button_Fader_ImageController and passes it to
  * the image throttler. Every Show that gets past the first check ends by refreshing the last used
  * copies.
  */
@@ -44,14 +44,13 @@ namespace DisplayController.Button
 
 		public void Show(Button_Fader_ConfigurationItem faderConfiguration, Button_Fader_StateItem faderState, ImageThrottler imageThrottler, bool force = false, bool forceDelay = false)
 		{
-			// Equal inputs without force skip everything. Force only turns off this check, so
-			// MakesADifference can still decide that no redraw is needed.
+			// Equal inputs without force skip everything. With force the key is always redrawn.
 			if ((faderConfiguration == FaderConfiguration_lastused) && (faderState == FaderState_lastused) && (!force))
 			{
 				return;
 			}
 			//Check to see if any of the changes made an actual difference, because Fader make more changes when paging from one page to another. For example, seven faders can stay in place and 1 fader has a very small position change while paging.
-			bool state = MakesADifference(faderConfiguration, faderState);
+			bool state = MakesADifference(faderConfiguration, faderState) || force;
 			// Must stay after MakesADifference, which compares against the previous copies that
 			// these lines overwrite. with { } takes top-level copies, so later changes to the
 			// caller's records don't reach them.
@@ -154,8 +153,7 @@ namespace DisplayController.Button
 			//Step 2 check all other childs
 			if (faderConfiguration.BackgroundImage != this.FaderConfiguration.BackgroundImage) return true;
 			if (faderConfiguration.HandleImage != this.FaderConfiguration.HandleImage) return true;
-			// A property missing from this list never causes a redraw on its own, even with force
-			// set, because Show always asks this method.
+			// A property missing from this list never causes a redraw on its own.
 			if (faderConfiguration.HandleBarImage != this.FaderConfiguration.HandleBarImage) return true;
 			if (faderConfiguration.HandleImageVisualCenter != this.FaderConfiguration.HandleImageVisualCenter) return true;
 			if (faderConfiguration.Show_Handle_Shadow != this.FaderConfiguration.Show_Handle_Shadow) return true;

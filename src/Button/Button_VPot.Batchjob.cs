@@ -3,7 +3,7 @@
  * changed. Each Show call compares the incoming configuration and state with the copies kept from
  * the previous call. When a drawing-relevant field differs, it rebuilds the bitmap through
  * Button_VPot_ImageController and hands it to the image throttler. It sends the value text to the
- * title throttler only when that text changes. Incoming objects are stored as copies made with
+ * title throttler only when that text changes. A forced Show resends both. Incoming objects are stored as copies made with
  * `with`, not as the caller's instances.
  */
 using System;
@@ -59,13 +59,13 @@ namespace DisplayController.Button {
 
 			// The configuration is a record, so == compares property values; an equal but
 			// separately built configuration still counts as unchanged. Passing force skips this
-			// shortcut.
+			// shortcut and resends image and title.
 			if (vPotConfiguration == VPotConfiguration_lastused && vPotState == VPotState_lastused && !force) return;
 
 			//IMPORTANT:
 			//checking which part of the image has changed and only redraw this part to avoid unnecessary workload.
-			bool IImageUpdateNeeded = MakesAnImageDifference(vPotConfiguration, vPotState);
-			bool IValueTextUpdateNeeded = MakesATextDifference(vPotConfiguration, vPotState);
+			bool IImageUpdateNeeded = MakesAnImageDifference(vPotConfiguration, vPotState) || force;
+			bool IValueTextUpdateNeeded = MakesATextDifference(vPotConfiguration, vPotState) || force;
 
 			VPotConfiguration = vPotConfiguration with { };
 			VPotState = vPotState with { };

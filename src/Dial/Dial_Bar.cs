@@ -1,7 +1,7 @@
 /*
  * Turns the current bar configuration and state into a dictionary of layout item values and pushes
  * it to a dial's touch display. Show returns early when configuration, state and layout are
- * unchanged and no update is forced, and sends the layout only when needed. It then builds every
+ * unchanged and no update or reset is asked, and sends the layout only when needed. It then builds every
  * item from a disabled default, lets bars, icons, value text, title and custom objects overwrite
  * their entries, and sends only entries that differ from LastResult. The *_lastused copies and
  * LastResult carry state between calls, so each instance keeps its own change history.
@@ -76,12 +76,11 @@ namespace DisplayController.Dial
             var currentLayout = string.IsNullOrWhiteSpace(customLayout) ? layout : customLayout;
             // The log shows only the default layout's file name but a custom layout as passed. The
             // early return below compares configuration by record equality and state through
-            // IsStateUnchanged; resetLayout is not in that check, so with unchanged input and
-            // force false a reset request returns without resending.
+            // IsStateUnchanged, and is skipped when force or resetLayout is set.
             var currentLayoutFileName = string.IsNullOrWhiteSpace(customLayout) ? Path.GetFileName(currentLayout) : currentLayout;
 
-            //nothing changed & layout not changed & no forced update? do nothing!
-            if (barConfiguration == BarConfiguration_lastused && IsStateUnchanged(barStateItem, BarState_lastused) && currentLayout == loaded_layout && !force)
+            //nothing changed & layout not changed & no forced update or reset? do nothing!
+            if (barConfiguration == BarConfiguration_lastused && IsStateUnchanged(barStateItem, BarState_lastused) && currentLayout == loaded_layout && !force && !resetLayout)
                 return;
 
             //save passed sate
@@ -190,6 +189,8 @@ namespace DisplayController.Dial
 
             Dial_Tools.RemoveItemsNotInLayout(result, layoutProperties);
 
+            // Emptying LastResult makes every item count as changed, so force resends them all.
+            if (force) LastResult = new Dictionary<string, object>();
             // Nothing is sent when no item differs from LastResult.
             if (Dial_Tools.GetChangedJsonItems(Connection.ContextId, result, LastResult, out var changedJsonItems))
             {

@@ -138,9 +138,9 @@ namespace DisplayController.Dial
             var fileName = string.IsNullOrWhiteSpace(customLayout) ? System.IO.Path.GetFileName(layoutToUse) : layoutToUse;
 
             // Skips all work when configuration and state equal the last shown ones, the same
-            // layout is loaded and force is false; a second call with identical values therefore
-            // sends nothing.
-            if (faderConfiguration == FaderConfiguration_lastused && IsStateUnchanged(faderState, FaderState_lastused) && layoutToUse == loaded_layout && !force)
+            // layout is loaded, and neither force nor resetLayout is set; a second call with
+            // identical values therefore sends nothing.
+            if (faderConfiguration == FaderConfiguration_lastused && IsStateUnchanged(faderState, FaderState_lastused) && layoutToUse == loaded_layout && !force && !resetLayout)
             {
                 return;
             }
@@ -160,9 +160,8 @@ namespace DisplayController.Dial
                 SendLayoutToStreamDeck(layoutToUse);
                 force = true;
 
-                // Rebuilds LastResult from layoutObjects after the new layout is sent, so the diff
-                // in ShowProperties runs against those values and not against the items of the
-                // previous layout.
+                // Rebuilds LastResult from layoutObjects after the new layout is sent; force is set
+                // above, so ShowProperties still resends every item of the new layout.
                 Dial_Tools.PopulateLastResultFromLayout(this.LastResult, layoutObjects);
             }
 
@@ -258,6 +257,9 @@ namespace DisplayController.Dial
 
             // remove all non-custom items that are not present in the layout.
             Dial_Tools.RemoveItemsNotInLayout(result, layoutProperties);
+
+            // Emptying LastResult makes every item count as changed, so force resends them all.
+            if (force) LastResult = new Dictionary<string, object>();
 
             if (Dial_Tools.GetChangedJsonItems(Connection.ContextId, result, LastResult, out var changedItems))
             {

@@ -2,7 +2,7 @@
  * Draws a rotary control with its value text, state icons, three title lines and pan or volume
  * bars on one dial slot of the touch strip, and pushes only the items that changed. Show compares
  * the new configuration and state with copies kept from the last call and returns early when
- * nothing, including the layout path, differs, unless forced. Otherwise it sends the layout file
+ * nothing, including the layout path, differs, unless forced or reset. Otherwise it sends the layout file
  * if needed, and ShowProperties builds a full item dictionary in which every item starts disabled
  * and each Add step overwrites its own item. Dial_Tools then diffs that dictionary against
  * LastResult and sends only the difference. GetThumbnail draws the same knob image as a small
@@ -112,12 +112,12 @@ namespace DisplayController.Dial
             string used_layout_filename = string.IsNullOrWhiteSpace(customLayout) ? System.IO.Path.GetFileName(used_layout) : used_layout;
 
 
-            // All four conditions must hold to skip drawing, so a different layout path or
-            // force=true always redraws even with identical values.
+            // All five conditions must hold to skip drawing, so a different layout path,
+            // force=true or resetLayout=true always redraws even with identical values.
             if (vPotConfiguration == this.VPotConfiguration_lastused &&
                 this.IsStateUnchanged(vPotState,this.VPotState_lastused) &&
                 used_layout == base.loaded_layout && 
-                !force)
+                !force && !resetLayout)
             {
                 return;
             }
@@ -235,6 +235,8 @@ namespace DisplayController.Dial
             Dictionary<string, object>? result = this.PrepareLayoutProperties(layoutProperties);
             Dial_Tools.RemoveItemsNotInLayout(result, layoutProperties);
 
+            // Emptying LastResult makes every item count as changed, so force resends them all.
+            if (force) this.LastResult = new Dictionary<string, object>();
             Dictionary<string, object> jsonObjInLayouItems;
             // SetFeedbackAsync is only called when GetChangedJsonItems reports at least one
             // changed item; with no change nothing is sent.

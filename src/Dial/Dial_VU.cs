@@ -144,10 +144,10 @@ namespace DisplayController.Dial
         public void Show(Dial_VUConfigurationItem iconsConfiguration, Dial_VUStateItem iconsState, bool forceupdate, bool resetLayout) 
         {
             // Records compare property by property, so a new but equal configuration still returns
-            // early unless forceupdate is set.
+            // early unless forceupdate or resetLayout is set.
             if (iconsConfiguration == VUConfiguration_lastused && 
                 iconsState == VUState_lastused &&
-                forceupdate == false) return;
+                forceupdate == false && resetLayout == false) return;
 
             this.VUConfiguration = iconsConfiguration with { }; //Don't re-use the same object, since we need to make a difference between last used configgeration and the new one!
             this.VUState = iconsState with { };
@@ -157,6 +157,8 @@ namespace DisplayController.Dial
             {
                 StreamDeckLogger.MyLogger.Log(TracingLevel.DEBUG, $"Dial_VU:Show [{this.Connection.ContextId} loading layout = ({Path.GetFileName(this.layout)})");
                 SendLayoutToStreamDeck(this.layout);
+                // A sent layout shows its items empty, so every item is sent again.
+                LastResult = new Dictionary<string, object>();
             }
 
             Dictionary<string, object> layoutProperties = PrepareLayoutProperties();
@@ -190,10 +192,10 @@ namespace DisplayController.Dial
             };
 
             // Renders at a fixed 200 by 100 pixels; the using block disposes the bitmap once it
-            // has been encoded.
+            // has been encoded. Without a meter image l_fullview stays disabled.
             using (SKBitmap vuImage = CreateVuImage(this.Connection.ContextId, this.ButtonPosition, this.VUConfiguration.BackgroundImage, this.VUConfiguration.ForgroundImage, this.VUConfiguration.NeedleImage, this.VUState.Percent, 200, 100, this.VUConfiguration.MinAngle, this.VUConfiguration.MaxAngle, this.VUConfiguration.PivotX, this.VUConfiguration.PivotY, this.VUConfiguration.NeedleShadow))
             {
-                layoutProperties[$"l_fullview"] = Dial_Tools.GetImageJson(BarRaider.SdTools.Tools.ImageToBase64(vuImage, true));
+                if (vuImage != null) layoutProperties[$"l_fullview"] = Dial_Tools.GetImageJson(BarRaider.SdTools.Tools.ImageToBase64(vuImage, true));
             }
 
             if (VUConfiguration.LeftIcon_Show)

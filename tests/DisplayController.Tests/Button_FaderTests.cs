@@ -30,7 +30,7 @@ namespace DisplayController.Tests
         }
 
         [Fact]
-        public void Force_WithoutVisibleDifference_SendsNothing()
+        public void Force_RedrawsWithoutVisibleDifference()
         {
             var fader = new Button_Fader("ctx", "0");
             fader.Show(Configuration(), new Button_Fader_StateItem(), throttler);
@@ -38,7 +38,7 @@ namespace DisplayController.Tests
 
             fader.Show(Configuration(), new Button_Fader_StateItem(), throttler, force: true);
 
-            Assert.Empty(connection.Of<string>("setImage"));
+            Assert.Single(connection.Of<string>("setImage"));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace DisplayController.Tests
             var vpot = new Button_VPot("ctx", "0");
             var configuration = new Button_VPot_ConfigurationItem { MaxAngle = 135, RingImage = ring, PotType = VPotItem.eType.Pan };
             var state = new Button_VPot_StateItem { PositionPercent = 75, ValueText = "R50" };
-            void Show(Button_VPot_StateItem newState) => vpot.Show(configuration, newState, new ImageThrottler(connection), new TitleThrottler(connection));
+            void Show(Button_VPot_StateItem newState, bool force = false) => vpot.Show(configuration, newState, new ImageThrottler(connection), new TitleThrottler(connection), force);
             (int, string) Sent()
             {
                 var sent = (connection.Of<string>("setImage").Count, string.Join(",", connection.Of<string>("setTitle")));
@@ -31,6 +31,8 @@ namespace DisplayController.Tests
             Assert.Equal((0, "R51"), Sent());
             Show(state with { ValueText = "R51", PositionPercent = 80 });
             Assert.Equal((1, ""), Sent());
+            Show(state with { ValueText = "R51", PositionPercent = 80 }, force: true);
+            Assert.Equal((1, "R51"), Sent());
         }
 
         [Fact]

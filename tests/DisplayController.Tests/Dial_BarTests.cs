@@ -50,6 +50,11 @@ namespace DisplayController.Tests
             Assert.Equal(new[] { "l_bar_main_vol" }, items.Keys);
             Assert.Equal(55, (int)items["l_bar_main_vol"]["value"]);
             Assert.Single(connection.Of<Dictionary<string, object>>("setFeedback"));
+
+            bar.Show(configuration, state with { MainBarPercent = 55 }, true, false, null, layout);
+            Assert.Contains("l_row2text_below_toptext", connection.LastFeedback().Keys);
+            bar.Show(configuration, state with { MainBarPercent = 55 }, false, true, null, layout);
+            Assert.Single(connection.Of<string>("setFeedbackLayout"));
         }
 
         [Fact]

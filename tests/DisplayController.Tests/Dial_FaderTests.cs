@@ -36,6 +36,12 @@ namespace DisplayController.Tests
 
             items = Show(configuration, state with { PositionPercent = 75 });
             Assert.Equal(new[] { "l_fader" }, items.Keys);
+
+            connection.Clear();
+            fader.Show(configuration, state with { PositionPercent = 75 }, true, false, null, TestData.Layout("ts_fader.json"));
+            Assert.Contains("l_toptext_full_width", connection.LastFeedback().Keys);
+            fader.Show(configuration, state with { PositionPercent = 75 }, false, true, null, TestData.Layout("ts_fader.json"));
+            Assert.Single(connection.Of<string>("setFeedbackLayout"));
         }
 
         [Theory]

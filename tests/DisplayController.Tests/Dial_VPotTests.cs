@@ -37,6 +37,9 @@ namespace DisplayController.Tests
 
             items = Show(Configuration(false), state with { PositionPercent = 80 });
             Assert.Equal(new[] { "l_vpot_half_size" }, items.Keys);
+
+            vpot.Show(Configuration(false), state with { PositionPercent = 80 }, true, false, null, TestData.Layout("ts_vpot.json"));
+            Assert.Contains("l_toptext_full_width", connection.LastFeedback().Keys);
         }
 
         [Fact]

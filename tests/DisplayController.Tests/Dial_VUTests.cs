@@ -16,7 +16,7 @@ namespace DisplayController.Tests
         public Dial_VUTests() => vu = new Dial_VU(connection, "0");
 
         [Fact]
-        public void Show_SendsLayoutAndItemsOnce_ForceResendsAll()
+        public void Show_SendsLayoutAndItemsOnce_ForceAndResetResendAll()
         {
             var configuration = new Dial_VUConfigurationItem
             {
@@ -37,6 +37,11 @@ namespace DisplayController.Tests
             Assert.Empty(connection.Events);
 
             vu.Show(configuration, state, true, false);
+            Assert.Equal(all, connection.LastFeedback().Keys);
+
+            connection.Clear();
+            vu.Show(configuration, state, false, true);
+            Assert.Single(connection.Of<string>("setFeedbackLayout"));
             Assert.Equal(all, connection.LastFeedback().Keys);
         }
 
@@ -74,7 +79,7 @@ namespace DisplayController.Tests
             var items = connection.LastFeedback();
             Assert.Equal(TestData.Base64(on), (string)items["stateiconleft"]["value"]);
             Assert.Equal(TestData.Base64(on), (string)items["stateiconright"]["value"]);
-            Assert.Equal("", (string)items["l_fullview"]["value"]);
+            Assert.False((bool)items["l_fullview"]["enabled"]);
         }
     }
 }
