@@ -1,10 +1,10 @@
 /*
  * Redraws one fader button only when new settings would change what it shows. Show returns early
  * when both inputs equal the last used pair, unless it is forced. Otherwise MakesADifference
- * compares the inputs with the stored current copies, and Show then stores copies of the inputs.
- * If something differs or it is forced, Show builds a bitmap through Button_Fader_ImageController and passes it to
- * the image throttler. Every Show that gets past the first check ends by refreshing the last used
- * copies.
+ * compares the inputs with the stored current copies, and Show then stores copies of the inputs. If
+ * something differs or it is forced, Show builds a bitmap through Button_Fader_ImageController and
+ * passes it to the image throttler. Every Show that gets past the first check ends by refreshing
+ * the last used copies.
  */
 using BarRaider.SdTools;
 using DisplayController.Data;

@@ -3,8 +3,8 @@
  * changed. Each Show call compares the incoming configuration and state with the copies kept from
  * the previous call. When a drawing-relevant field differs, it rebuilds the bitmap through
  * Button_VPot_ImageController and hands it to the image throttler. It sends the value text to the
- * title throttler only when that text changes. A forced Show resends both. Incoming objects are stored as copies made with
- * `with`, not as the caller's instances.
+ * title throttler only when that text changes. A forced Show resends both. Incoming objects are
+ * stored as copies made with `with`, not as the caller's instances.
  */
 using System;
 using System.Collections.Generic;

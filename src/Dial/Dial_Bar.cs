@@ -1,10 +1,10 @@
 /*
  * Turns the current bar configuration and state into a dictionary of layout item values and pushes
  * it to a dial's touch display. Show returns early when configuration, state and layout are
- * unchanged and no update or reset is asked, and sends the layout only when needed. It then builds every
- * item from a disabled default, lets bars, icons, value text, title and custom objects overwrite
- * their entries, and sends only entries that differ from LastResult. The *_lastused copies and
- * LastResult carry state between calls, so each instance keeps its own change history.
+ * unchanged and no update or reset is asked, and sends the layout only when needed. It then builds
+ * every item from a disabled default, lets bars, icons, value text, title and custom objects
+ * overwrite their entries, and sends only entries that differ from LastResult. The *_lastused
+ * copies and LastResult carry state between calls, so each instance keeps its own change history.
  */
 using BarRaider.SdTools;
 using DisplayController.Dial.LayoutItems;

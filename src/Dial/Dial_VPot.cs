@@ -2,7 +2,7 @@
  * Draws a rotary control with its value text, state icons, three title lines and pan or volume
  * bars on one dial slot of the touch strip, and pushes only the items that changed. Show compares
  * the new configuration and state with copies kept from the last call and returns early when
- * nothing, including the layout path, differs, unless forced or reset. Otherwise it sends the layout file
+ * nothing (the layout path too) differs, unless forced or reset. Otherwise it sends the layout file
  * if needed, and ShowProperties builds a full item dictionary in which every item starts disabled
  * and each Add step overwrites its own item. Dial_Tools then diffs that dictionary against
  * LastResult and sends only the difference. GetThumbnail draws the same knob image as a small
