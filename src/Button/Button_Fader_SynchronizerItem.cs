@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Mail;
 
 namespace DisplayController.Button {
 	public class Button_Fader_SynchronizerItem {

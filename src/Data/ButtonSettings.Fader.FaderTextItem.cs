@@ -3,7 +3,6 @@
  */
 using BarRaider.SdTools;
 using SkiaSharp;
-using System.Text.Json;
 
 namespace DisplayController.Data
 {

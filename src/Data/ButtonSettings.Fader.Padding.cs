@@ -5,7 +5,6 @@
 using BarRaider.SdTools;
 using SkiaSharp;
 using System;
-using System.Text.Json;
 
 namespace DisplayController.Data
 {

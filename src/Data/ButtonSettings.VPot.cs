@@ -7,7 +7,6 @@ using BarRaider.SdTools;
 using Midi;
 using SkiaSharp;
 using System;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace DisplayController.Data
 {

@@ -16,8 +16,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
-using static System.Collections.Specialized.BitVector32;
 
 namespace DisplayController.Dial
 {

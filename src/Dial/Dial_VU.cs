@@ -9,8 +9,6 @@
  */
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
-using System.Collections.Immutable;
-using System.Xml.Linq;
 using BarRaider.SdTools;
 using DisplayController.Dial.LayoutItems;
 
