@@ -50,13 +50,13 @@ namespace DisplayController.Button
 				return;
 			}
 			//Check to see if any of the changes made an actual difference, because Fader make more changes when paging from one page to another. For example, seven faders can stay in place and 1 fader has a very small position change while paging.
-			bool state = MakesADifference(faderConfiguration, faderState) || force;
+			bool redrawNeeded = MakesADifference(faderConfiguration, faderState) || force;
 			// Must stay after MakesADifference, which compares against the previous copies that
 			// these lines overwrite. with { } takes top-level copies, so later changes to the
 			// caller's records don't reach them.
 			FaderConfiguration = faderConfiguration with { };
 			FaderState = faderState with { };
-			if (state)
+			if (redrawNeeded)
 			{
 				var sw = System.Diagnostics.Stopwatch.StartNew();
 				// The bitmap is disposed when the using block ends, right after SetImage returns;
@@ -97,10 +97,10 @@ namespace DisplayController.Button
 				// handle image.
 				if (this.FaderConfiguration.HandlePercent == 0)
 				{
-					var newGlifsSizeHandleImage = Button_Fader_ImageController.GetHandleSize(this.ContextId, this.ButtonPosition, faderConfiguration.HandleImage, faderConfiguration.Handle_Colorize, faderConfiguration.Handle_Color);
+					var handleImageSize = Button_Fader_ImageController.GetHandleSize(this.ContextId, this.ButtonPosition, faderConfiguration.HandleImage, faderConfiguration.Handle_Colorize, faderConfiguration.Handle_Color);
 					// The handle size is scaled against 288, then 2 is added: a size of 72 gives
 					// 100 * 72 / 288 + 2 = 27. A result of 1 or less falls back to 20.
-					this.FaderConfiguration.HandlePercent = (100 * newGlifsSizeHandleImage / 288) + 2;
+					this.FaderConfiguration.HandlePercent = (100 * handleImageSize / 288) + 2;
 					if (this.FaderConfiguration.HandlePercent <= 1) this.FaderConfiguration.HandlePercent = 20;
 				}
 				// The paddings come from the stored configuration, while IsVertical comes from the

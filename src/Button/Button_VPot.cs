@@ -64,15 +64,15 @@ namespace DisplayController.Button {
 
 			//IMPORTANT:
 			//checking which part of the image has changed and only redraw this part to avoid unnecessary workload.
-			bool IImageUpdateNeeded = MakesAnImageDifference(vPotConfiguration, vPotState) || force;
-			bool IValueTextUpdateNeeded = MakesATextDifference(vPotConfiguration, vPotState) || force;
+			bool imageUpdateNeeded = MakesAnImageDifference(vPotConfiguration, vPotState) || force;
+			bool valueTextUpdateNeeded = MakesATextDifference(vPotConfiguration, vPotState) || force;
 
 			VPotConfiguration = vPotConfiguration with { };
 			VPotState = vPotState with { };
 
 			#region image drawing
 			// Get the vpot image for this specific config
-			if (IImageUpdateNeeded) {
+			if (imageUpdateNeeded) {
 
 				Stopwatch stopwatch = Stopwatch.StartNew();
 
@@ -103,7 +103,7 @@ namespace DisplayController.Button {
 
 
 			// not change of image but title only
-			if (IValueTextUpdateNeeded) {
+			if (valueTextUpdateNeeded) {
 				// Only ValueText goes to the title. The image and title are updated independently,
 				// so a text-only change costs no redraw.
 				titleThrottler.SetTitle(VPotState.ValueText);

@@ -128,12 +128,12 @@ namespace DisplayController.Dial
             {
                 // With duplicate keys, FirstOrDefault matches each new item to the first old item
                 // with that key.
-                var sameItemKey = state_lastused.CustomVariables.FirstOrDefault(lastItem => lastItem.Key == newItem.Key);
-                if (sameItemKey == null)
+                var lastUsedItem = state_lastused.CustomVariables.FirstOrDefault(lastItem => lastItem.Key == newItem.Key);
+                if (lastUsedItem == null)
                     return false;
 
                 var newCustomLayoutProperties = newItem.LayoutProperties;
-                var lastUsedCustomLayoutProperties = sameItemKey.LayoutProperties;
+                var lastUsedCustomLayoutProperties = lastUsedItem.LayoutProperties;
 
                 // Missing properties on either side, even on both, count as a change and force a
                 // refresh.
@@ -331,24 +331,24 @@ namespace DisplayController.Dial
                 // Width available to the title: 200 with no icons, 155 with one icon (200 - 45),
                 // 110 with both (200 - 90); the matching layout variant is picked at the same
                 // time.
-                int iconWidthReduction = 200;
+                int textWidth = 200;
                 if (BarConfiguration.LeftIcon_Show && BarConfiguration.RightIcon_Show)
                 {
                     toptextLayoutname = layoutName_topTextBothIconsPresent;
-                    iconWidthReduction = iconWidthReduction - 90;
+                    textWidth = textWidth - 90;
                 }
                 else if (BarConfiguration.LeftIcon_Show)
                 {
                     toptextLayoutname = layoutName_topTextLeftIconPresent;
-                    iconWidthReduction = iconWidthReduction - 45;
+                    textWidth = textWidth - 45;
                 }
                 else if (BarConfiguration.RightIcon_Show)
                 {
                     toptextLayoutname = layoutName_topTextRightIconPresent;
-                    iconWidthReduction = iconWidthReduction - 45;
+                    textWidth = textWidth - 45;
                 }
 
-                var toptextRect = Dial_Tools.GetTextRect(toptextLayoutname, layoutProperties, maxwidth: iconWidthReduction, maxheight: 25);
+                var toptextRect = Dial_Tools.GetTextRect(toptextLayoutname, layoutProperties, maxwidth: textWidth, maxheight: 25);
                 var adjFontSize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, BarState.title, toptextRect, 25, 10, luminance1, fontname);
 
                 var textjson = Dial_Tools.GetTextJson(BarState.title, BarConfiguration.TitleColor, luminance1, adjFontSize);

@@ -190,7 +190,7 @@ namespace DisplayController.Dial
             // Every new key must be found among the old keys; with equal counts this means the key
             // sets match as long as keys are unique, since FirstOrDefault uses the first match for
             // a repeated key.
-            var comparisonResult1 =
+            var allKeysFound =
                 state_new.CustomVariables.Count == state_lastused.CustomVariables.Count &&
                 state_new.CustomVariables.All(newItem =>
                 {
@@ -198,10 +198,10 @@ namespace DisplayController.Dial
                     return lastUsedItem != null; // Ensure the key exists in both collections
                 });
 
-            if (!comparisonResult1) { return false; }
+            if (!allKeysFound) { return false; }
 
             // Then, compare LayoutProperties for each matching key
-            var comparisonResult2 =
+            var allPropertiesMatch =
                 state_new.CustomVariables.All(newItem =>
                 {
                     var lastUsedItem = state_lastused.CustomVariables.FirstOrDefault(lastItem => lastItem.Key == newItem.Key);
@@ -226,7 +226,7 @@ namespace DisplayController.Dial
                            });
                 });
 
-            return comparisonResult2;
+            return allPropertiesMatch;
         }
         /// <summary>
         /// Copies LastResult into a new dictionary and the four configuration and state fields with
@@ -438,17 +438,17 @@ namespace DisplayController.Dial
             var textRect = Dial_Tools.GetTextRect(activeObjectName, layoutProperties, width: textWidth);
 
             // determine required fontsize 
-            var luminanceFont1 = Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor);
+            var luminance = Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor);
             // Only the first line of ValueText is shown; if SplitLines yields no lines, the whole
             // ValueText is used instead.
             var fontInput = Tools.SplitLines(this.FaderState.ValueText);
-            var firstLinefont1 = fontInput.Length > 0 ? fontInput[0] : this.FaderState.ValueText;
+            var firstLine = fontInput.Length > 0 ? fontInput[0] : this.FaderState.ValueText;
             // The font size is fitted to the first line and the rectangle, with size arguments 25
             // and 12 and the luminance of ValueColor.
-            var requiredFontsize1 = Tools.GetAdjustedFontSizeForDial(this.Connection.ContextId, firstLinefont1, textRect, 25, 12, luminanceFont1, fontname);
+            var requiredFontsize = Tools.GetAdjustedFontSizeForDial(this.Connection.ContextId, firstLine, textRect, 25, 12, luminance, fontname);
 
             // set Foreground text params
-            var textJson = Dial_Tools.GetTextJson(firstLinefont1, this.FaderConfiguration.ValueColor, Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor), requiredFontsize1);
+            var textJson = Dial_Tools.GetTextJson(firstLine, this.FaderConfiguration.ValueColor, Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor), requiredFontsize);
 
             result[activeObjectName] = textJson;
 
@@ -477,34 +477,34 @@ namespace DisplayController.Dial
             // compute it again from the same TitleColor.
             if (!string.IsNullOrWhiteSpace(this.FaderState.fadertext_left_upper))
             {
-                var textRect0 = Dial_Tools.GetTextRect(layoutName_faderTextLeftUpper, layoutProperties, width: 100);
-                var requiredFontsize0 = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_left_upper, textRect0, defaultFontsize, 12, backgroundLuminance, fontname);
-                result[layoutName_faderTextLeftUpper] = Dial_Tools.GetTextJson(this.FaderState.fadertext_left_upper, this.FaderConfiguration.TitleColor, backgroundLuminance, requiredFontsize0); ;
+                var textRect = Dial_Tools.GetTextRect(layoutName_faderTextLeftUpper, layoutProperties, width: 100);
+                var requiredFontsize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_left_upper, textRect, defaultFontsize, 12, backgroundLuminance, fontname);
+                result[layoutName_faderTextLeftUpper] = Dial_Tools.GetTextJson(this.FaderState.fadertext_left_upper, this.FaderConfiguration.TitleColor, backgroundLuminance, requiredFontsize);
                 result[layoutName_faderTextLeftUpperBg] = Dial_Tools.GetTextBackgroundJson(this.FaderConfiguration.TitleBackgroundColor);
             }
             if (!string.IsNullOrWhiteSpace(this.FaderState.fadertext_left_lower))
             {
-                var textRect0 = Dial_Tools.GetTextRect(layoutName_faderTextLeftLower, layoutProperties, width: 100);
-                var requiredFontsize0 = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_left_lower, textRect0, defaultFontsize, 12, backgroundLuminance, fontname);
-                result[layoutName_faderTextLeftLower] = Dial_Tools.GetTextJson(this.FaderState.fadertext_left_lower, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize0);
+                var textRect = Dial_Tools.GetTextRect(layoutName_faderTextLeftLower, layoutProperties, width: 100);
+                var requiredFontsize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_left_lower, textRect, defaultFontsize, 12, backgroundLuminance, fontname);
+                result[layoutName_faderTextLeftLower] = Dial_Tools.GetTextJson(this.FaderState.fadertext_left_lower, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize);
                 result[layoutName_faderTextLeftLowerBg] = Dial_Tools.GetTextBackgroundJson(this.FaderConfiguration.TitleBackgroundColor);
             }
 
 
             if (!string.IsNullOrWhiteSpace(this.FaderState.fadertext_right_upper))
             {
-                var textRect0 = Dial_Tools.GetTextRect(layoutName_faderTextRightUpper, layoutProperties, width: 100);
-                var requiredFontsize0 = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_right_upper, textRect0, defaultFontsize, 12, backgroundLuminance, fontname);
+                var textRect = Dial_Tools.GetTextRect(layoutName_faderTextRightUpper, layoutProperties, width: 100);
+                var requiredFontsize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_right_upper, textRect, defaultFontsize, 12, backgroundLuminance, fontname);
 
-                result[layoutName_faderTextRightUpper] = Dial_Tools.GetTextJson(this.FaderState.fadertext_right_upper, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize0);
+                result[layoutName_faderTextRightUpper] = Dial_Tools.GetTextJson(this.FaderState.fadertext_right_upper, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize);
                 result[layoutName_faderTextRightUpperBg] = Dial_Tools.GetTextBackgroundJson(this.FaderConfiguration.TitleBackgroundColor);
             }
             if (!string.IsNullOrWhiteSpace(this.FaderState.fadertext_right_lower))
             {
-                var textRect0 = Dial_Tools.GetTextRect(layoutName_faderTextRightLower, layoutProperties, width: 100);
-                var requiredFontsize0 = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_right_lower, textRect0, defaultFontsize, 12, backgroundLuminance, fontname);
+                var textRect = Dial_Tools.GetTextRect(layoutName_faderTextRightLower, layoutProperties, width: 100);
+                var requiredFontsize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, this.FaderState.fadertext_right_lower, textRect, defaultFontsize, 12, backgroundLuminance, fontname);
 
-                result[layoutName_faderTextRightLower] = Dial_Tools.GetTextJson(this.FaderState.fadertext_right_lower, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize0);
+                result[layoutName_faderTextRightLower] = Dial_Tools.GetTextJson(this.FaderState.fadertext_right_lower, this.FaderConfiguration.TitleColor, Dial_Tools.GetLuminance(this.FaderConfiguration.TitleColor), requiredFontsize);
                 result[layoutName_faderTextRightLowerBg] = Dial_Tools.GetTextBackgroundJson(this.FaderConfiguration.TitleBackgroundColor);
             }
 

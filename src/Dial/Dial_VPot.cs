@@ -237,12 +237,12 @@ namespace DisplayController.Dial
 
             // Emptying LastResult makes every item count as changed, so force resends them all.
             if (force) this.LastResult = new Dictionary<string, object>();
-            Dictionary<string, object> jsonObjInLayouItems;
+            Dictionary<string, object> changedItems;
             // SetFeedbackAsync is only called when GetChangedJsonItems reports at least one
             // changed item; with no change nothing is sent.
-            if (Dial_Tools.GetChangedJsonItems(this.Connection.ContextId, result, this.LastResult, out jsonObjInLayouItems))
+            if (Dial_Tools.GetChangedJsonItems(this.Connection.ContextId, result, this.LastResult, out changedItems))
             {
-                this.Connection?.SetFeedbackAsync(jsonObjInLayouItems);
+                this.Connection?.SetFeedbackAsync(changedItems);
             }
             
             // LastResult is replaced even when nothing was sent, and a new dictionary is made so
