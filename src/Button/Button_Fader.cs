@@ -109,7 +109,7 @@ namespace DisplayController.Button
 				var paddingbottomPercent = 100 * this.FaderConfiguration.PaddingBottom.Size / 144 / 2;
 				// This is the boundary between the two halves. Vertical faders shift it by the
 				// paddings: top 12 and bottom 6 give 50 - 6 + 12 = 56. Horizontal faders keep 50.
-				var barminmaxvalue = faderConfiguration.IsVertical ? ((float)50) - paddingbottomPercent + paddingtopPercent : ((float)50);
+				var barminmaxvalue = faderConfiguration.IsVertical ? 50f - paddingbottomPercent + paddingtopPercent : 50f;
 				// The checks in this block can only return true early. When none of them fires,
 				// the comparisons below test PositionPercent and VUPercent again.
 				if (this.FaderConfiguration.IsSingle)
@@ -195,7 +195,7 @@ namespace DisplayController.Button
 		/// </summary>
 		public object Clone()
 		{
-			var clone = new Button_Fader(this.ContextId, this.ButtonPosition)
+			return new Button_Fader(this.ContextId, this.ButtonPosition)
 			{
 				LastResult = this.LastResult.ToDictionary(entry => entry.Key, entry => entry.Value),
 				FaderConfiguration = this.FaderConfiguration with { },
@@ -203,7 +203,6 @@ namespace DisplayController.Button
 				FaderState = this.FaderState with { },
 				FaderState_lastused = this.FaderState_lastused with { },
 			};
-			return clone;
 		}
 	}
 }

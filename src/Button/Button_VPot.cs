@@ -148,7 +148,7 @@ namespace DisplayController.Button {
 		/// and state are copied with `with`.
 		/// </summary>
 		public object Clone() {
-			Button_VPot clone = new Button_VPot(ContextId, ButtonPosition) {
+			return new Button_VPot(ContextId, ButtonPosition) {
 				LastResult = LastResult.ToDictionary(entry => entry.Key, entry => entry.Value),
 
 				VPotConfiguration = this.VPotConfiguration with { },
@@ -157,8 +157,6 @@ namespace DisplayController.Button {
 				VPotState = this.VPotState with { },
 				VPotState_lastused = this.VPotState_lastused with { }
 			};
-
-			return clone;
 		}
 		#endregion
 	}

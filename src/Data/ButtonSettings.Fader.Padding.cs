@@ -30,28 +30,26 @@ namespace DisplayController.Data
 				// unknown position such as "middle" falls back to Center.
 				var position = this.TextPosition?.ToUpper();
 
-				var result = position switch
+				return position switch
 				{
 					"CENTER" => SKTextAlign.Center,
 					"LEFT" => SKTextAlign.Left,
 					"RIGHT" => SKTextAlign.Right,
 					_ => SKTextAlign.Center,
 				};
-				return result;
 			}
 
 			set
 			{
 				// Writes the upper-case name, so reading the getter back returns the same
 				// alignment.
-				var positionstring = value switch
+				this.TextPosition = value switch
 				{
 					SKTextAlign.Center => "CENTER",
 					SKTextAlign.Left => "LEFT",
 					SKTextAlign.Right => "RIGHT",
 					_ => "CENTER",
 				};
-				this.TextPosition = positionstring;
 			}
 		}
 	}

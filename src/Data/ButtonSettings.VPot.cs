@@ -55,7 +55,7 @@ namespace DisplayController.Data
 		{
 			get
 			{
-				return this.Span / (float)this.MidiSteps;
+				return this.Span / this.MidiSteps;
 			}
 		}
 		/// <summary>
@@ -98,7 +98,7 @@ namespace DisplayController.Data
 		/// </summary>
 		public VPotItem Clone()
 		{
-			var clone = new VPotItem()
+			return new VPotItem()
 			{
 				BackgroundImage = this.BackgroundImage,
 				IsBuiltIn = this.IsBuiltIn,
@@ -119,7 +119,6 @@ namespace DisplayController.Data
 				FastStepTime = this.FastStepTime,
 				BackgroundImage_Dial = this.BackgroundImage_Dial
 			};
-			return clone;
 		}
 	}
 }

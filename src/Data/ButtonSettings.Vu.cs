@@ -28,8 +28,7 @@ namespace DisplayController.Data
 		{
 			// MemberwiseClone copies shallowly, so the clone shares the same NeedleShadow filter
 			// object.
-			var clone = (VUItem)this.MemberwiseClone();
-			return clone;
+			return (VUItem)this.MemberwiseClone();
 		}
 	}
 }

@@ -160,7 +160,7 @@ namespace DisplayController.Dial
         /// </summary>
         public override object Clone()
         {
-            var clone = new Dial_Bar(Connection, ButtonPosition)
+            return new Dial_Bar(Connection, ButtonPosition)
             {
                 LastResult = LastResult.ToDictionary(entry => entry.Key,
                                                entry => entry.Value),
@@ -172,8 +172,6 @@ namespace DisplayController.Dial
                 BarState = BarState with { },
                 BarState_lastused = BarState_lastused with { }
             };
-
-            return clone;
         }
 
         /// <summary>
@@ -351,8 +349,7 @@ namespace DisplayController.Dial
                 var toptextRect = Dial_Tools.GetTextRect(toptextLayoutname, layoutProperties, maxwidth: textWidth, maxheight: 25);
                 var adjFontSize = Tools.GetAdjustedFontSizeForDial(Connection.ContextId, BarState.title, toptextRect, 25, 10, luminance1, fontname);
 
-                var textjson = Dial_Tools.GetTextJson(BarState.title, BarConfiguration.TitleColor, luminance1, adjFontSize);
-                result[toptextLayoutname] = textjson;
+                result[toptextLayoutname] = Dial_Tools.GetTextJson(BarState.title, BarConfiguration.TitleColor, luminance1, adjFontSize);
             }
         }
     }

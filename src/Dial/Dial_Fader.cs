@@ -118,9 +118,7 @@ namespace DisplayController.Dial
             using (var resultImage = Dial_Fader_ImageController.GetHorizontalImage(contextId, buttonPosition, faderConfiguration, faderState))
             {
 
-                var thumbnailBase64 = ImageCacheController2.ImageController.ScaleDownImage(resultImage, 32, 16);
-
-                return thumbnailBase64;
+                return ImageCacheController2.ImageController.ScaleDownImage(resultImage, 32, 16);
             }
         }
 
@@ -448,9 +446,7 @@ namespace DisplayController.Dial
             var requiredFontsize = Tools.GetAdjustedFontSizeForDial(this.Connection.ContextId, firstLine, textRect, 25, 12, luminance, fontname);
 
             // set Foreground text params
-            var textJson = Dial_Tools.GetTextJson(firstLine, this.FaderConfiguration.ValueColor, Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor), requiredFontsize);
-
-            result[activeObjectName] = textJson;
+            result[activeObjectName] = Dial_Tools.GetTextJson(firstLine, this.FaderConfiguration.ValueColor, Dial_Tools.GetLuminance(this.FaderConfiguration.ValueColor), requiredFontsize);
 
 
             if (MyLogger.ShouldILogLevel3) { MyLogger.Log(MyLogger.MyTracingLevel.DEBUG, $"Dial_Fader:AddTopText [{Connection.ContextId} {ButtonPosition} end]"); }

@@ -213,7 +213,7 @@ namespace DisplayController.Dial
         /// </summary>
         public override object Clone()
         {
-            Dial_VPot clone = new Dial_VPot(this.Connection, this.ButtonPosition)
+            return new Dial_VPot(this.Connection, this.ButtonPosition)
             {
                 LastResult = LastResult.ToDictionary(entry => entry.Key, entry => entry.Value),
                 VPotConfiguration = this.VPotConfiguration with { },
@@ -221,8 +221,6 @@ namespace DisplayController.Dial
                 VPotState = this.VPotState with { },
                 VPotState_lastused = this.VPotState_lastused with { }
             };
-
-            return clone;
         }
 
         /// <summary>

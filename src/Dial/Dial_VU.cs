@@ -79,7 +79,7 @@ namespace DisplayController.Dial
         /// </summary>
         public override object Clone()
         {
-            var returnValue = new Dial_VU(this.Connection, this.ButtonPosition)
+            return new Dial_VU(this.Connection, this.ButtonPosition)
             {
                 VUState = this.VUState with { },
                 LastResult = this.LastResult.ToDictionary(entry => entry.Key, entry => entry.Value),
@@ -87,8 +87,6 @@ namespace DisplayController.Dial
                 VUConfiguration_lastused = this.VUConfiguration_lastused with { },
                 VUState_lastused = this.VUState_lastused with { }
             };
-
-            return returnValue;
         }
 
         /// <summary>
@@ -193,7 +191,7 @@ namespace DisplayController.Dial
             // has been encoded. Without a meter image l_fullview stays disabled.
             using (SKBitmap vuImage = CreateVuImage(this.Connection.ContextId, this.ButtonPosition, this.VUConfiguration.BackgroundImage, this.VUConfiguration.ForgroundImage, this.VUConfiguration.NeedleImage, this.VUState.Percent, 200, 100, this.VUConfiguration.MinAngle, this.VUConfiguration.MaxAngle, this.VUConfiguration.PivotX, this.VUConfiguration.PivotY, this.VUConfiguration.NeedleShadow))
             {
-                if (vuImage != null) layoutProperties[$"l_fullview"] = Dial_Tools.GetImageJson(BarRaider.SdTools.Tools.ImageToBase64(vuImage, true));
+                if (vuImage != null) layoutProperties["l_fullview"] = Dial_Tools.GetImageJson(BarRaider.SdTools.Tools.ImageToBase64(vuImage, true));
             }
 
             if (VUConfiguration.LeftIcon_Show)
